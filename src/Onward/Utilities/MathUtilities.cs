@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Onward.Utilities
 {
-    public class MathUtilities
+    public static class MathUtilities
     {
         /// <summary>
         /// Approximately pi / 180, so multiplying degrees by this gives radians.
@@ -379,7 +379,7 @@ namespace Onward.Utilities
         /// <param name="pointOne"></param>
         /// <param name="pointTwo"></param>
         /// <returns></returns>
-        public static float QuickDistance(Vector3 pointOne, Vector3 pointTwo)
+        public static float QuickDistance(this Vector3 pointOne, Vector3 pointTwo)
         {
             // For example, from (0,0,0) to (1,2,2) gives 9, so compare it against a squared
             // threshold.
