@@ -61,12 +61,13 @@ namespace Onward.AI.Navigation{
 		private void Awake(){
 			// The single | makes both calls run. FindNaviagationData needs the manager that
 			// FindNavigationManager sets. The scene is saved when either call created something.
-			if(FindNavigationManager() | FindNaviagationData()){
+			bool created = FindNavigationManager() | FindNaviagationData();
+			// The editable graph is always rebuilt from the stored data, so unsaved Node edits are
+			// dropped here. It is built before the save, which writes it back into Data.
+			navigationManager.Nodes = new List<Node>(NavigationUtilities.ConvertNodeDataToNode(navigationManager.Data.Nodes));
+			if(created){
 				Save(true);
 			}
-			// The editable graph is always rebuilt from the stored data, so unsaved Node edits are
-			// dropped here.
-			navigationManager.Nodes = new List<Node>(NavigationUtilities.ConvertNodeDataToNode(navigationManager.Data.Nodes));
 		}
 		private void OnEnable(){
 			navigationManager.Nodes = new List<Node>(NavigationUtilities.ConvertNodeDataToNode(navigationManager.Data.Nodes));
