@@ -333,7 +333,7 @@ namespace UnityEngine
                 for (Type type = objectType; type != null && type != typeof(Object); type = type.BaseType)
                 {
                     fields.AddRange(type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .Where(f => f.IsPublic ? !f.IsNotSerialized : f.IsDefined(typeof(SerializeField))));
+                        .Where(f => f.IsPublic ? !f.IsDefined(typeof(NonSerializedAttribute)) : f.IsDefined(typeof(SerializeField))));
                 }
                 return fields;
             }
