@@ -34,10 +34,10 @@ namespace Tests
             return box;
         }
 
-        /// <summary>A 40 x 40 floor with its top at y 0 around the origin.</summary>
+        /// <summary>An 80 x 80 floor with its top at y 0 around the origin.</summary>
         public static void Floor()
         {
-            Box("Floor", new Vector3(0, -0.5f, 0), new Vector3(40, 1, 40));
+            Box("Floor", new Vector3(0, -0.5f, 0), new Vector3(80, 1, 80));
         }
 
         public static void Send(object target, params string[] messages)
@@ -54,6 +54,8 @@ namespace Tests
             StandIn.Shown.Clear();
             StandIn.Clicks.AddRange(clicks);
             editor.OnInspectorGUI();
+            // A click on a button that was not shown lands on nothing.
+            StandIn.Clicks.Clear();
         }
 
         public static void SceneEvent(Editor editor, EventType type, float x = 0, float z = 0, KeyCode key = KeyCode.None)

@@ -365,7 +365,7 @@ namespace Onward.AI.Navigation{
 
 		#region Remove Mode
 		void DrawRemoveMode(){
-			GUILayout.Label("Click to add a node.");
+			GUILayout.Label("Click to remove a node.");
 		}
 		void UpdateRemoveMode(){
 			Event currentEvent = Event.current;
