@@ -495,6 +495,7 @@ namespace Onward.AI.Cover
                     {
                         started = true;
                         curStart = i * coverManager.CoverBakeSettings.CoverArcInterval;
+                        curSize = 0;
                     }
                 }
                 else
