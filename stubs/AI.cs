@@ -14,7 +14,6 @@ namespace UnityEngine.AI
     public enum NavMeshPathStatus
     {
         PathComplete,
-        PathPartial,
         PathInvalid
     }
 

@@ -8,7 +8,6 @@ namespace UnityEngine
     public enum EventType
     {
         MouseDown,
-        MouseUp,
         KeyDown,
         KeyUp,
         Repaint,
