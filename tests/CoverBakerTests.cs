@@ -129,11 +129,28 @@ namespace Tests
             CoverManager manager = CoverLevel("BakeCorridor", new Bounds(Vector3.zero, new Vector3(10, 2, 10)), Flat(-0.5f, 0.5f, -5, 5));
             Wall(-2, -1, -6, 6, 1.2f);
             Wall(1, 2, -6, 6, 1.2f);
+            // No closeness culling, and a target a little above the walkable surface.
+            manager.CoverBakeSettings.BakeCullClose = 0;
+            manager.MustBeReachable = new[] { manager.transform };
+            manager.transform.position = Vector3.up;
             Bake();
             CoverPointData[] east = manager.Data.CoverCells.SelectMany(c => c.CoverPoints).Where(p => p.Position.x == 0.5f && System.Math.Abs(p.Position.z) < 3).ToArray();
             Assert.NotEmpty(east);
             Assert.All(east, p => Assert.True(Vector3.Angle(p.CoverDirection, new Vector3(1, 0, 0)) < 3, "facing " + p.CoverDirection));
             Assert.All(east, p => Assert.Equal(Vector3.Angle(p.StartCoverDirection, p.EndCoverDirection), 2 * p.CoverAngle, 2));
+        }
+
+        [Fact]
+        public void CoverThatRunsToTheEndOfTheSweepCounts()
+        {
+            // +X, where the sweep starts, is open beside a wall to the south, and 1.5 from one to the east.
+            CoverManager manager = CoverLevel("BakeSweepEnd", new Bounds(Vector3.zero, new Vector3(10, 2, 10)), Flat(-4, 4, 0, 8));
+            Wall(-6, 6, -1, -0.1f, 1.2f);
+            Wall(5.5f, 6.5f, 0, 8, 1.2f);
+            Bake();
+            Vector3 Facing(float x, float z) => manager.Data.CoverCells.SelectMany(c => c.CoverPoints).Single(p => p.Position == new Vector3(x, 0, z)).CoverDirection;
+            Assert.True(Vector3.Angle(Facing(1, 0), new Vector3(0, 0, -1)) < 3);
+            Assert.True(Vector3.Angle(Facing(4, 3), new Vector3(1, 0, 0)) < 3);
         }
 
         [Fact]

@@ -60,6 +60,27 @@ namespace Tests
             Assert.Same(Far, Best(manager, 1, true, true));
             Assert.Null(Best(manager, 0, true, true));
             Assert.Null(Best(manager, 1, true, true, 5));
+
+            // A grid that starts off the multiples of the interval.
+            manager.Data.CellOffsetRemainder.x = 3;
+            manager.Data.CoverCells.ForEach(c => c.CellPosition.x += 3);
+            StandIn.Send(manager, "Start");
+            Assert.Same(Beside, Best(manager, 0, true, false));
+        }
+
+        [Fact]
+        public void HeightsAreTheAgentsAndTheAttackersOwn()
+        {
+            Level.New("CoverHigh");
+            Level.Box("Wall", new Vector3(4, 52.5f, 0), new Vector3(1, 5, 1));
+            CoverPointData ahead = Point(2, 0, 1, 0), beside = Point(-1, 1.5f, 1, 0);
+            ahead.Position.y = beside.Position.y = 50;
+            CoverCell cell = new CoverCell(new CoverCellData { CoverPoints = { ahead, beside } });
+            Vector3 agent = new Vector3(0, 50, 0), attacker = new Vector3(20, 50, 0);
+            cell.GetBestCover(agent, attacker, out CoverPointData got, true, false);
+            Assert.Same(beside, got);
+            cell.GetBestCover(agent, attacker, out got, false, false);
+            Assert.Same(ahead, got);
         }
 
         [Fact]

@@ -17,8 +17,7 @@ namespace Onward.AI.Cover
         public float BakeInterval = 2f;
 
         /// <summary>
-        /// Minimum spacing between kept samples; zero or less skips closeness culling. Also the
-        /// snap radius for reachability targets.
+        /// Minimum spacing between kept samples; zero or less skips closeness culling.
         /// </summary>
         public float BakeCullClose = .2f;
 

@@ -342,29 +342,31 @@ namespace Onward.AI.Cover
 
             for (int i = samples.Count - 1; i >= 0; i--)
             {
-                bool reachableFromAll = false;
+                bool reachableFromAll = true;
                 for (int j = 0; j < coverManager.MustBeReachable.Length; j++)
                 {
-                    if (NavMesh.SamplePosition(coverManager.MustBeReachable[j].position, out navMeshSample, coverManager.CoverBakeSettings.BakeCullClose, NavMesh.AllAreas))
+                    if (NavMesh.SamplePosition(coverManager.MustBeReachable[j].position, out navMeshSample, coverManager.CoverBakeSettings.BakeInterval, NavMesh.AllAreas))
                     {
                         NavMeshPath path = new NavMeshPath();
                         NavMesh.CalculatePath(samples[i], navMeshSample.position, NavMesh.AllAreas, path);
                         switch (path.status)
                         {
                             case NavMeshPathStatus.PathComplete:
-                                reachableFromAll = true;
                                 if (DebugOn)
                                     Debug.Log("Can reach position. Path Status = " + path.status.ToString());
                                 break;
                             default:
+                                reachableFromAll = false;
                                 if (DebugOn)
                                     Debug.Log("Can't reach position. Path status = " + path.status.ToString());
                                 break;
                         }
                     }
-                    else if (DebugOn)
+                    else
                     {
-                        Debug.Log("Can't reach position. Could not snap target to NavMesh");
+                        reachableFromAll = false;
+                        if (DebugOn)
+                            Debug.Log("Can't reach position. Could not snap target to NavMesh");
                     }
                 }
 
@@ -438,7 +440,7 @@ namespace Onward.AI.Cover
             Vector3 originatingCrouchShotPos = position + Vector3.up * crouchShotHeight;
             Vector3 originatingStandingShotPos = position + Vector3.up * standingShotHeight;
 
-            Vector3 targetPos = MathUtilities.GetPointOnACircleFromDegrees(1, 0 * coverManager.CoverBakeSettings.CoverArcInterval, originatingPos);
+            Vector3 targetPos = MathUtilities.GetPointOnACircleFromDegrees(coverManager.CoverBakeSettings.CoverArcCheckDistance, 0 * coverManager.CoverBakeSettings.CoverArcInterval, originatingPos);
             float firstIndex = 0;
 
             if (Physics.Linecast(originatingPos, targetPos, coverManager.CoverBakeSettings.SafeMask))
@@ -511,6 +513,13 @@ namespace Onward.AI.Cover
                 }
 
                 
+            }
+
+            if (curSize > bestSize)
+            {
+                bestStart = curStart;
+                bestEnd = curEnd;
+                bestSize = curSize;
             }
 
             float totalSize = (bestSize * coverManager.CoverBakeSettings.CoverArcInterval);

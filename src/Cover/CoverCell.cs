@@ -49,11 +49,9 @@ namespace Onward.AI.Cover
             float bestScore = 0f;
             coverPoint = null;
 
-            // Heights are flattened so direction and distance checks work on the ground plane.
-            currentPosition.y = 0f;
-            requiredCoverFromPosition.y = 0f;
-
+            // The direction is flattened so the cover angle check works on the ground plane.
             Vector3 directionOfCoverNeeded = requiredCoverFromPosition - currentPosition;
+            directionOfCoverNeeded.y = 0f;
 
             float score = 0f;
             CoverPointData currentCoverPoint;
@@ -84,7 +82,7 @@ namespace Onward.AI.Cover
                     continue; // skip if too far away
                 }
 
-                // The line of sight test uses the attacker's flattened position, lifted 2 units.
+                // The line of sight test uses the attacker's position, lifted 2 units.
                 hasLineOfSight = CanSeeTarget(currentCoverPoint, requiredCoverFromPosition);
 
                 if (lineOfSightWanted != hasLineOfSight)

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+#if UNITY_EDITOR
 using UnityEditor;
+#endif
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -148,11 +150,12 @@ namespace Onward.AI.Cover
 
         private float GetClosestAxis(float axis, float cellOffset)
         {
-            // Snaps to the nearest multiple of the interval, e.g. 7.4 with interval 2 gives 8; the
-            // offset argument is not used.
-            return Mathf.Round(axis / Data.CellInterval) * Data.CellInterval;
+            // Snaps to the nearest grid position, a multiple of the interval plus the offset, e.g.
+            // 7.4 with interval 2 and offset 0 gives 8.
+            return Mathf.Round((axis - cellOffset) / Data.CellInterval) * Data.CellInterval + cellOffset;
         }
         
+#if UNITY_EDITOR
         private void OnDrawGizmosSelected()
         {
             if (!Data)
@@ -166,9 +169,9 @@ namespace Onward.AI.Cover
                 Gizmos.DrawWireCube(CoverCellBounds.bounds.center, CoverCellBounds.bounds.size);
             }
 
-            // Gizmos may draw with no scene view camera, so this stops before reading its
+            // Gizmos may draw with no scene view or camera, so this stops before reading its
             // position.
-            if (SceneView.currentDrawingSceneView.camera == null)
+            if (SceneView.currentDrawingSceneView == null || SceneView.currentDrawingSceneView.camera == null)
             {
                 return;
             }
@@ -213,5 +216,6 @@ namespace Onward.AI.Cover
                 Handles.Label(cell.CoverPoints[i].Position + Vector3.up * 0.5f, "Attack Type : " + cell.CoverPoints[i].ShootType.ToString(), textStyle);
             }
         }
+#endif
     }
 }
