@@ -42,12 +42,12 @@ namespace Tests
             Node a = new Node { Position = new Vector3(0, 0, 0) };
             Node b = new Node { Position = new Vector3(5, 0, 0), NodeType = NodeTypes.Cover };
             Node c = new Node { Position = new Vector3(0, 0, 5), NodeType = NodeTypes.Open };
-            a.ConnectedNodes.AddRange(new[] { b, c });
+            a.ConnectedNodes.AddRange(new[] { b, c, new Node() });
             b.ConnectedNodes.Add(a);
             c.ConnectedNodes.Add(a);
 
             List<NodeData> data = NavigationUtilities.ConvertNodesToData(new List<Node> { a, b, c });
-            Assert.Equal(new[] { 1, 2 }, data[0].ConnectedNodes);
+            Assert.Equal(new[] { 1, 2, -1 }, data[0].ConnectedNodes);
             Assert.Equal(new[] { 0 }, data[2].ConnectedNodes);
 
             List<Node> nodes = NavigationUtilities.ConvertNodeDataToNode(data);

@@ -140,6 +140,11 @@ namespace Tests
             Level.SceneEvent(editor, EventType.Repaint);
             Assert.DoesNotContain(StandIn.Drawn, d => d.StartsWith("Handles.WireCube"));
             Assert.True(Linked(manager, (0, 0), (20, 0)));
+
+            // With Space held and none selected, a click selects.
+            Level.SceneEvent(editor, EventType.KeyDown, key: KeyCode.Space);
+            Click(editor, 10, 1);
+            Assert.Contains(StandIn.Drawn, d => d.StartsWith("Handles.WireCube (10.00, 0.00, 0.00)"));
         }
 
         [Fact]
@@ -261,6 +266,13 @@ namespace Tests
             Click(editor, 20, 20);
             StandIn.Send(editor, "OnDisable");
             Assert.Equal(4, manager.Data.Nodes.Count);
+
+            // Closing after the Data field was cleared.
+            StandIn.Send(editor, "OnEnable");
+            Level.Inspect(editor, "LoadAndCreate");
+            StandIn.Typed["Data"] = null;
+            Level.Inspect(editor);
+            StandIn.Send(editor, "OnDisable");
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+#if UNITY_EDITOR
 using UnityEngine;
 using UnityEditor.SceneManagement;
 using UnityEditor;
@@ -73,9 +74,13 @@ namespace Onward.AI.Navigation{
 			navigationManager.Nodes = new List<Node>(NavigationUtilities.ConvertNodeDataToNode(navigationManager.Data.Nodes));
 		}
 		/// <summary>
-		/// Besides Save, this is the only place the live graph is written back into Data.
+		/// Besides Save, this is the only place the live graph is written back into Data, when the
+		/// Data field has not been cleared.
 		/// </summary>
 		private void OnDisable(){
+			if(navigationManager.Data == null){
+				return;
+			}
 			// convert nodes back to node data so we can save it.
 			navigationManager.Data.Nodes = new List<NodeData>(NavigationUtilities.ConvertNodesToData(navigationManager.Nodes));
 		}
@@ -394,10 +399,10 @@ namespace Onward.AI.Navigation{
 							// Takes the closest node with no distance limit. A click anywhere
 							// picks some node as long as any exist.
 							Node tempNode = navigationManager.GetClosestNode(worldPos, out distance, false);
-							// While Space is held, clicking toggles a link between the clicked
-							// node and the selected one. Otherwise a click selects a node, or
-							// deselects it if already selected.
-							if(toggleConnectionOn){
+							// While Space is held and a node is selected, clicking toggles a link
+							// between the clicked node and the selected one. Otherwise a click
+							// selects a node, or deselects it if already selected.
+							if(toggleConnectionOn && selectedNode != null){
 								if(selectedNode.ConnectedNodes.Contains(tempNode)){
 									DisconnectNodes(tempNode, selectedNode);
 								} else{
@@ -606,3 +611,4 @@ namespace Onward.AI.Navigation{
 		#endregion Place, Remove, Check
 	}
 }
+#endif

@@ -63,8 +63,11 @@ namespace Onward.AI.Navigation
 
 				for (int j = 0, cNodes = data[i].ConnectedNodes.Count; j < cNodes; j++)
 				{
-					// Each index must lie in range of the node list or the lookup throws.
-					node.ConnectedNodes.Add(nodes[data[i].ConnectedNodes[j]]);
+					// -1 marks a linked node that was missing from the saved list; it is skipped.
+					if (data[i].ConnectedNodes[j] != -1)
+					{
+						node.ConnectedNodes.Add(nodes[data[i].ConnectedNodes[j]]);
+					}
 				}
 			}
 
