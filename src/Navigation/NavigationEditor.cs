@@ -60,9 +60,9 @@ namespace Onward.AI.Navigation{
 
 		#region Unity Code
 		private void Awake(){
-			// The single | makes both calls run. FindNaviagationData needs the manager that
+			// The single | makes both calls run. FindNavigationData needs the manager that
 			// FindNavigationManager sets. The scene is saved when either call created something.
-			bool created = FindNavigationManager() | FindNaviagationData();
+			bool created = FindNavigationManager() | FindNavigationData();
 			// The editable graph is always rebuilt from the stored data, so unsaved Node edits are
 			// dropped here. It is built before the save, which writes it back into Data.
 			navigationManager.Nodes = new List<Node>(NavigationUtilities.ConvertNodeDataToNode(navigationManager.Data.Nodes));
@@ -189,7 +189,7 @@ namespace Onward.AI.Navigation{
 			}
 			return false;
 		}
-		bool FindNaviagationData(){
+		bool FindNavigationData(){
 			if(navigationManager.Data == null){
 				navigationManager.Data = LoadOrCreateAsset();
 				return true;

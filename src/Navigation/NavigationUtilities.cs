@@ -134,11 +134,11 @@ namespace Onward.AI.Navigation
 		private static NavigationMapData ConvertDataV1ToMapData(string dataString)
 		{
 			NavigationMapData data = ScriptableObject.CreateInstance<NavigationMapData>();
-			NavigationNodeListJsonV1 serializeable = JsonUtility.FromJson<NavigationNodeListJsonV1>(dataString);
+			NavigationNodeListJsonV1 serializable = JsonUtility.FromJson<NavigationNodeListJsonV1>(dataString);
 
-			for (int n = 0, c = serializeable.Nodes.Count; n < c; n++)
+			for (int n = 0, c = serializable.Nodes.Count; n < c; n++)
 			{
-				NavigationNodeJsonDataV1 node = serializeable.Nodes[n];
+				NavigationNodeJsonDataV1 node = serializable.Nodes[n];
 
 				data.Nodes.Add(new NodeData()
 				{

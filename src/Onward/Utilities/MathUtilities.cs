@@ -11,7 +11,7 @@ namespace Onward.Utilities
         /// <summary>
         /// Degrees per mil, which makes a full 360 degree turn equal to 6400 mils.
         /// </summary>
-        private const float topMilRatio = 0.05625f;
+        private const float DegreesPerMil = 0.05625f;
 
         /// <summary>
         /// This function projects a point onto a line. The line is made out of linePoint and lineVec.
@@ -347,10 +347,10 @@ namespace Onward.Utilities
 
             // Selected target position
             Vector3 planarTarget = new Vector3(targetPosition.x, 0f, targetPosition.z);
-            Vector3 planarPostion = new Vector3(startPosition.x, 0f, startPosition.z);
+            Vector3 planarPosition = new Vector3(startPosition.x, 0f, startPosition.z);
 
             // the distance of the target from the start
-            float distance = Vector3.Distance(planarTarget, planarPostion);
+            float distance = Vector3.Distance(planarTarget, planarPosition);
             // the height difference from the start to the target
             float yOffset = startPosition.y - targetPosition.y;
 
@@ -365,7 +365,7 @@ namespace Onward.Utilities
             Vector3 velocity = new Vector3(0f, initialVelocity * Mathf.Sin(angle), initialVelocity * Mathf.Cos(angle));
 
             // Rotate our velocity to match the direction between the two objects
-            float angleBetweenObjects = Vector3.SignedAngle(Vector3.forward, planarTarget - planarPostion, Vector3.up);
+            float angleBetweenObjects = Vector3.SignedAngle(Vector3.forward, planarTarget - planarPosition, Vector3.up);
             // The velocity was built along +Z, so it is turned about +Y by the plan angle from +Z
             // to the target.
             Vector3 finalVelocity = Quaternion.AngleAxis(angleBetweenObjects, Vector3.up) * velocity;
@@ -393,12 +393,12 @@ namespace Onward.Utilities
         public static float GetDegreesFromMils(float mils)
         {
             // For example, 1600 mils gives 90 degrees.
-            return mils * topMilRatio;
+            return mils * DegreesPerMil;
         }
 
         public static float GetMilsFromDegrees(float degrees)
         {
-            return degrees / topMilRatio;
+            return degrees / DegreesPerMil;
         }
     }
 }
