@@ -56,11 +56,11 @@ namespace Onward.AI.Cover
         {
             Debug.Log("Started cover bake!");
 
-            this.coverManager = FindObjectOfType<CoverManager>();
+            coverManager = FindObjectOfType<CoverManager>();
 
-            if (this.coverManager == null)
+            if (coverManager == null)
             {
-                UnityEngine.Debug.LogError("CoverBake could not find CoverSystem in scene");
+                Debug.LogError("CoverBake could not find CoverSystem in scene");
                 return;
             }
 
@@ -83,7 +83,7 @@ namespace Onward.AI.Cover
             UnityEditor.SceneManagement.EditorSceneManager.SaveScene(scene);
 
             Debug.Log("Cover Bake Complete!");
-            UnityEditor.EditorUtility.DisplayDialog("Success!", "The cover points finished baking and have been saved to: Assets/Data/Cover/" + coverManager.Data.name, "Alright!");
+            EditorUtility.DisplayDialog("Success!", "The cover points finished baking and have been saved to: Assets/Data/Cover/" + coverManager.Data.name, "Alright!");
         }
 
         private CoverMapData LoadOrCreateAsset()

@@ -71,7 +71,7 @@ namespace Onward.AI.Cover
                     continue; // skip if not in cover
                 }
 
-                if (forwardOnly && Vector3.Angle(directionOfCoverNeeded, currentCoverPoint.Position - currentPosition) > ScriptableObjectSingleton<GlobalAIValues>.Instance.ForwardCoverAngle)
+                if (forwardOnly && Vector3.Angle(directionOfCoverNeeded, currentCoverPoint.Position - currentPosition) > GlobalAIValues.Instance.ForwardCoverAngle)
                 {
                     continue; // skip if we can't find forward cover
                 }
@@ -117,7 +117,7 @@ namespace Onward.AI.Cover
             // Both ends are raised 2 units so low ground geometry does not block the check; any
             // hit on the visibility layer means no sight.
             return !Physics.Linecast(coverPoint.Position + Vector3.up * 2f, targetPosition + Vector3.up * 2f, 
-                ScriptableObjectSingleton<GlobalAIValues>.Instance.VisibilityCheckLayer);
+                GlobalAIValues.Instance.VisibilityCheckLayer);
         }
     }
 }

@@ -124,7 +124,7 @@ namespace Onward.AI.Navigation{
 				if(currentMode == mode){
 					GUILayout.Label("- " + mode.ToString() + " -");
 				}else if(GUILayout.Button(mode.ToString())){
-					currentMode = (NavigationEditorMode)i;
+					currentMode = mode;
 				}
 			}
 
@@ -208,8 +208,8 @@ namespace Onward.AI.Navigation{
 			EditorUtility.SetDirty(navigationManager.gameObject);
 
 			if(saveAll){
-				UnityEditor.SceneManagement.EditorSceneManager.MarkSceneDirty(UnityEngine.SceneManagement.SceneManager.GetActiveScene());
-				UnityEditor.SceneManagement.EditorSceneManager.SaveScene(UnityEngine.SceneManagement.SceneManager.GetActiveScene());
+				EditorSceneManager.MarkSceneDirty(UnityEngine.SceneManagement.SceneManager.GetActiveScene());
+				EditorSceneManager.SaveScene(UnityEngine.SceneManagement.SceneManager.GetActiveScene());
 			}
 
 			if(saveAll){

@@ -249,7 +249,7 @@ namespace Onward.AI.Navigation{
 		public bool HasLineOfSight(Vector3 startPosition, Node targetNode){
 			// True when a collider on the visibility layer lies between the two points, each
 			// raised by connectionHeight.
-			return Physics.Linecast(startPosition + Vector3.up * connectionHeight, targetNode.Position + Vector3.up * connectionHeight, (int)ScriptableObjectSingleton<GlobalAIValues>.Instance.VisibilityCheckLayer);
+			return Physics.Linecast(startPosition + Vector3.up * connectionHeight, targetNode.Position + Vector3.up * connectionHeight, GlobalAIValues.Instance.VisibilityCheckLayer);
 		}
 	}
 }
