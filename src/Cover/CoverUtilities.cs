@@ -23,13 +23,12 @@ namespace Onward.AI.Cover
             for (int i = 0, c = coverMapData.CoverCells.Count; i < c; i++)
             {
                 CoverCellData cell = coverMapData.CoverCells[i];
-                // Despite the name this list holds the cover points of one cell.
-                List<CoverNodeDataJsonV1> cells = new List<CoverNodeDataJsonV1>();
+                List<CoverNodeDataJsonV1> coverPoints = new List<CoverNodeDataJsonV1>();
 
                 for (int j = 0, cCell = cell.CoverPoints.Count; j < cCell; j++)
                 {
                     CoverPointData cover = cell.CoverPoints[j];
-                    cells.Add(new CoverNodeDataJsonV1()
+                    coverPoints.Add(new CoverNodeDataJsonV1()
                     {
                         Position = new VectorJson(cover.Position),
                         CellPosition = new VectorJson(cover.CellPosition),
@@ -45,7 +44,7 @@ namespace Onward.AI.Cover
                 CoverCellDataJsonV1 jsonCell = new CoverCellDataJsonV1()
                 {
                     CellPosition = new VectorJson(cell.CellPosition),
-                    CoverPoints = cells
+                    CoverPoints = coverPoints
                 };
 
                 dataJsonV1.CoverCells.Add(jsonCell);
