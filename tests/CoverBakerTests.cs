@@ -27,7 +27,7 @@ namespace Tests
             return manager;
         }
 
-        public static void Wall(float minX, float maxX, float minZ, float maxZ, float height)
+        static void Wall(float minX, float maxX, float minZ, float maxZ, float height)
         {
             Level.Box("Wall", new Vector3((minX + maxX) / 2, height / 2, (minZ + maxZ) / 2), new Vector3(maxX - minX, height, maxZ - minZ), WallLayer);
         }
